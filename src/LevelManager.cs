@@ -31,7 +31,7 @@ public class LevelManager : MonoBehaviour
 
 
     #region BASICS
-    private void Start()
+    public void Start()
     {
         _gm = GameManager.Instance;
         _gm.RegLevel(this);
@@ -136,7 +136,10 @@ public class LevelManager : MonoBehaviour
                 BudStep(y, x);
             }
         }
-        RunActions();
+        if (!RunActions())
+        {
+            return;
+        }
         _stepCount++;
 
         // end-sim checks 1/2: if the game has gone too long
@@ -385,9 +388,10 @@ public class LevelManager : MonoBehaviour
 
     /// <summary>
     /// Applies the queued actions, resetting each to Nothing, and counts how many were applied. If
-    /// no cell changed, the board has stalled and the game ends before any sprites are redrawn.
+    /// no cell changed, the board has stalled and the game ends before any sprites are redrawn, and
+    /// false tells Step that this tick ended the game.
     /// </summary>
-    public void RunActions()
+    public bool RunActions()
     {
         int changes = 0;
         // every step, every tile
@@ -442,10 +446,11 @@ public class LevelManager : MonoBehaviour
         if (changes == 0)
         {
             _gm.OnSimEnd();
-            return;
+            return false;
         }
 
         SetBlobs();
+        return true;
     }
 
     /// <summary>
@@ -976,16 +981,21 @@ public class LevelManager : MonoBehaviour
                 _allBuds[x][y].SetBlob(Blobs[122]);
                 return;
             }
-            if (conns[5])
+            if (conns[4])
             {
-                offset = 123;
-                int sub = 6;
-                offset -= sub;
-                while (!conns[sub])
+                if (conns[5])
                 {
-                    sub++;
+                    offset = 123;
+                    int sub = 6;
+                    offset -= sub;
+                    while (!conns[sub])
+                    {
+                        sub++;
+                    }
+                    _allBuds[x][y].SetBlob(Blobs[offset + sub]);
+                    return;
                 }
-                _allBuds[x][y].SetBlob(Blobs[offset + sub]);
+                _allBuds[x][y].SetBlob(Blobs[125]);
                 return;
             }
             _allBuds[x][y].SetBlob(Blobs[126]);
