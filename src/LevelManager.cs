@@ -45,48 +45,46 @@ public class LevelManager : MonoBehaviour
         Camera.main.orthographicSize = (float)GridSize.y * 0.5f;
 
         _gridPos = new bool[GridSize.x][];
-        for (int l = 0; l < GridSize.x; l++)
+        for (int x = 0; x < GridSize.x; x++)
         {
-            _gridPos[l] = new bool[GridSize.y];
-            for (int l2 = 0; l2 < GridSize.y; l2++)
+            _gridPos[x] = new bool[GridSize.y];
+            for (int y = 0; y < GridSize.y; y++)
             {
-                _gridPos[l][l2] = false;
+                _gridPos[x][y] = false;
             }
         }
 
         _actions = new Actions[GridSize.x][];
         _allBuds = new BuddyBase[GridSize.x][];
         _teamPlan = new int[GridSize.x][];
-        for (int l = 0; l < GridSize.x; l++)
+        for (int x = 0; x < GridSize.x; x++)
         {
-            _actions[l] = new Actions[GridSize.y];
-            _allBuds[l] = new BuddyBase[GridSize.y];
-            _teamPlan[l] = new int[GridSize.y];
-            for (int l2 = 0; l2 < GridSize.y; l2++)
+            _actions[x] = new Actions[GridSize.y];
+            _allBuds[x] = new BuddyBase[GridSize.y];
+            _teamPlan[x] = new int[GridSize.y];
+            for (int y = 0; y < GridSize.y; y++)
             {
-                _allBuds[l][l2] = null;
-                _actions[l][l2] = Actions.Nothing;
-                _teamPlan[l][l2] = -1;
+                _allBuds[x][y] = null;
+                _actions[x][y] = Actions.Nothing;
+                _teamPlan[x][y] = -1;
             }
         }
 
-        // The scratch is always 3x3, so the order of its dimensions does not matter here, but
-        // every later use indexes it [x][y].
         _bestBuds = new BuddyBase[3][];
-        for (int y = 0; y < 3; y++)
+        for (int x = 0; x < 3; x++)
         {
-            _bestBuds[y] = new BuddyBase[3];
-            for (int x = 0; x < 3; x++)
+            _bestBuds[x] = new BuddyBase[3];
+            for (int y = 0; y < 3; y++)
             {
-                _bestBuds[y][x] = null;
+                _bestBuds[x][y] = null;
             }
         }
 
         _simulating = false;
         _teamCounts = new int[TeamColours.Length];
-        for (int l = 0; l < _teamCounts.Length; l++)
+        for (int i = 0; i < _teamCounts.Length; i++)
         {
-            _teamCounts[l] = 0;
+            _teamCounts[i] = 0;
         }
 
         ClearStepCount();
@@ -126,14 +124,12 @@ public class LevelManager : MonoBehaviour
             _teamCounts[i] = 0;
         }
 
-        // The outer index runs over GridSize.x and is passed as the first (x) argument to
-        // SetBestBuds and BudStep, so the names y and x here are swapped against their meaning.
-        for (int y = 0; y < GridSize.x; y++)
+        for (int x = 0; x < GridSize.x; x++)
         {
-            for (int x = 0; x < GridSize.y; x++)
+            for (int y = 0; y < GridSize.y; y++)
             {
-                SetBestBuds(y, x);
-                BudStep(y, x);
+                SetBestBuds(x, y);
+                BudStep(x, y);
             }
         }
         if (!RunActions())
