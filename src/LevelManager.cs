@@ -39,10 +39,10 @@ public class LevelManager : MonoBehaviour
         // Buddies sit at integer positions with their centres on whole units, so the grid's centre
         // is half a cell in from the middle. For example, a 20x10 grid puts the camera at (9.5,
         // 4.5).
-        Camera.main.transform.position = new Vector3(((float)GridSize.x * 0.5f) - 0.5f, ((float)GridSize.y * 0.5f) - 0.5f , -10);
+        Camera.main.transform.position = new Vector3((GridSize.x * 0.5f) - 0.5f, (GridSize.y * 0.5f) - 0.5f , -10);
         // Orthographic size is half the visible height, so the grid height fills the view exactly.
         // For a 20x10 grid this is 5.
-        Camera.main.orthographicSize = (float)GridSize.y * 0.5f;
+        Camera.main.orthographicSize = GridSize.y * 0.5f;
 
         _gridPos = new bool[GridSize.x][];
         for (int x = 0; x < GridSize.x; x++)
@@ -90,7 +90,7 @@ public class LevelManager : MonoBehaviour
         ClearStepCount();
 
         // The background plate is scaled to one unit per cell.
-        BgPlate.localScale = new Vector3((float)GridSize.x, (float)GridSize.y, 1f);
+        BgPlate.localScale = new Vector3(GridSize.x, GridSize.y, 1f);
     }
 
     private void Update()
@@ -356,7 +356,7 @@ public class LevelManager : MonoBehaviour
     /// </summary>
     public void PlaceBuddy(int x, int y, int team)
     {
-        _allBuds[x][y] = Instantiate(BuddyObj, new Vector3((float)x, (float)y, 0f), Quaternion.identity);
+        _allBuds[x][y] = Instantiate(BuddyObj, new Vector3(x, y, 0f), Quaternion.identity);
         _allBuds[x][y].SetTeam(team, TeamColours[team]);
 
         SetBestBuds(x, y);
@@ -413,7 +413,7 @@ public class LevelManager : MonoBehaviour
                 {
                     changes++;
                     _actions[x][y] = Actions.Nothing;
-                    _allBuds[x][y] = Instantiate(BuddyObj, new Vector3((float)x, (float)y, 0f), Quaternion.identity);
+                    _allBuds[x][y] = Instantiate(BuddyObj, new Vector3(x, y, 0f), Quaternion.identity);
                     // _teamPlan must already hold a team index set by BudStep. Its starting value
                     // of -1 would fail as an index.
                     _allBuds[x][y].SetTeam(_teamPlan[x][y], TeamColours[_teamPlan[x][y]]);
@@ -1478,8 +1478,7 @@ public class LevelManager : MonoBehaviour
     }
     private void SetBlob8Conn(int x, int y, bool[] conns)
     {
-        int offset = 254;
-        _allBuds[x][y].SetBlob(Blobs[offset]);
+        _allBuds[x][y].SetBlob(Blobs[254]);
     }
 
 
